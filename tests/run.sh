@@ -14,7 +14,7 @@ check() {
   if [ "$got" = "$rc" ] && [ "$ok" ]; then
     passed=$((passed + 1))
   else
-    failed=$((failed + 1)); echo "FAIL $name (exit $got)"; cat stdout "$file" 2>/dev/null; echo
+    failed=$((failed + 1)); echo "FAIL $name (exit $got)"; cat stdout; [ "$file" = - ] || cat "$file"; echo
   fi
 }
 
