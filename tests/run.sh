@@ -43,7 +43,7 @@ check help 0 - 'Usage: xsltranscmd parameters [options]' -i in.xml -h
 # wrong calls
 check no-input 1 - 'Error: Missing parameter -input' -x xsl/main.xsl -o out.xml
 check no-xslt 1 - 'Error: Missing parameter -xslt' -i in.xml -o out.xml
-check no-output 1 - 'Error: Missing parameter -output' -i in.xml -x xsl/main.xsl
+check no-output 1 - $'Error: Missing parameter -output\n\nXslTransCmd, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null\n\nUsage: xsltranscmd' -i in.xml -x xsl/main.xsl
 check unknown-option 1 - 'Error: Wrong parameter or option: -q' -q
 check bad-encoding 1 - 'Error: Option -e: not supported encoding selected' -e UTF16
 check bad-parameter 1 - 'Error: XSLT parameter could not be parsed: a=b=c' -p a=b=c
