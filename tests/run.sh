@@ -21,8 +21,11 @@ check() {
 printf '<r><a>caf\xc3\xa9</a></r>' > in.xml
 printf '<d>data</d>' > xsl/data.xml
 cat > xsl/base.xsl <<'X'
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"><xsl:include href="inc/data.xsl"/></xsl:stylesheet>
+X
+mkdir xsl/inc && cat > xsl/inc/data.xsl <<'X'
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
-  <xsl:template name="data"><d><xsl:value-of select="document('data.xml')/d"/></d></xsl:template>
+  <xsl:template name="data"><d><xsl:value-of select="document('../data.xml')/d"/></d></xsl:template>
 </xsl:stylesheet>
 X
 cat > xsl/main.xsl <<'X'
