@@ -147,6 +147,7 @@ namespace XslTransCmd
                 // transform
                 var writer = XmlWriter.Create(strOutputFilename, settingsOut);
                 xslFile.Transform(strInputFilename, argsXslFileParams, writer);
+                writer.Close();
                 Console.WriteLine("Xsl transformation finished successfully.");
             }
             catch (Exception ex)
